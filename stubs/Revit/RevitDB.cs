@@ -27,8 +27,10 @@ namespace Autodesk.Revit.ApplicationServices
     public class ControlledApplication
     {
         public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
+#pragma warning disable CS0067 // src/ only detaches from these.
         public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
+#pragma warning restore CS0067
 
         internal void Initialize() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
     }
