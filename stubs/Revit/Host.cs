@@ -95,7 +95,8 @@ namespace RevitStandIn
         public string Describe()
         {
             StringBuilder text = new StringBuilder();
-            text.AppendLine("Project: " + (Application.ActiveUIDocument?.Document.PathName ?? "none"));
+            string project = Application.ActiveUIDocument?.Document.PathName;
+            text.AppendLine("Project: " + (project == null ? "none" : project == "" ? "new, unsaved" : project));
             foreach (RibbonTab tab in ComponentManager.Ribbon.Tabs)
             {
                 text.AppendLine("Tab " + tab.Id);
