@@ -114,9 +114,9 @@ namespace Planejados
                         combo.Items.Add(data);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    Autodesk.Revit.UI.TaskDialog.Show("Erro", ex.ToString());
                 }
 
             }
@@ -148,9 +148,9 @@ namespace Planejados
                         combo2.Items.Add(data);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    Autodesk.Revit.UI.TaskDialog.Show("Erro", ex.ToString());
                 }
 
             }
@@ -216,7 +216,10 @@ namespace Planejados
                 {
                     Autodesk.Revit.UI.TaskDialog.Show("Erro", e.ToString());
                     // Returning before Commit leaves the transaction to be disposed uncommitted,
-                    // so nothing is copied. The template project stays open on this path.
+                    // so nothing is copied. The user's project is made active again and the
+                    // template closed without saving.
+                    commandData.Application.OpenAndActivateDocument(activeDocPth);
+                    uiDoc2.Document.Close(false);
                     return Autodesk.Revit.UI.Result.Failed;
                 }
                 t.Commit();

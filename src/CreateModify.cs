@@ -238,7 +238,7 @@ namespace Planejados
             uiApplication = sender as UIApplication;
             if (uiApplication != null)
             {
-                Autodesk.Revit.DB.Document document = uiApplication.ActiveUIDocument.Document;
+                Autodesk.Revit.DB.Document document = uiApplication.ActiveUIDocument?.Document;
             }
         }
         ChangeSelection selecao_alterada;
@@ -336,7 +336,7 @@ namespace Planejados
 
                         ModifyPanel.IsVisible = true;
 
-                        if (withValueOwnTypeComponente[0].Count() == categories.Count())
+                        if (withValueOwnTypeComponente.Count > 0 && withValueOwnTypeComponente[0].Count() == categories.Count())
                         {
                             // The value string is split on ':' so the first part is matched
                             // against the combo item's group and the last part against its text.
@@ -442,8 +442,8 @@ namespace Planejados
         {
             // Only adapters with IP enabled are queried; with several, the last one enumerated
             // wins, and with none both properties stay null.
-            ManagementObjectCollection moc = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = 'TRUE'").Get();
-
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_NetworkAdapterConfiguration WHERE IPEnabled = 'TRUE'"))
+            using (ManagementObjectCollection moc = searcher.Get())
             foreach (ManagementObject mo in moc)
             {
                 string[] ip = (string[])mo["IPAddress"];

@@ -30,13 +30,14 @@ namespace Planejados.Tests
             "20|Element|OST_Walls:Paredes|Parede||\n" +
             "30|ViewSchedule|OST_Schedules:Tabelas|Lista de portas||\n";
 
+        private static readonly string Addin = Path.Combine(Path.GetDirectoryName(typeof(Ribbon).Assembly.Location), "Planejados.addin");
         private readonly string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".rvt");
         private readonly Host host = new Host();
 
         public JobTests()
         {
             File.WriteAllText(path, Project);
-            Assert.Equal(Result.Succeeded, host.Start(Path.Combine(Path.GetDirectoryName(typeof(Ribbon).Assembly.Location), "Planejados.addin")));
+            Assert.Equal(Result.Succeeded, host.Start(Addin));
             host.Open(path);
             host.Idle();
         }
@@ -67,6 +68,11 @@ namespace Planejados.Tests
             Assert.Equal(new[] { "Aplicar", "Puxadores", "Portas" }, new[] { row.Items[0].Text, row.Items[2].Text, row.Items[4].Text });
             Assert.NotNull(host.Find<RibbonButton>("Criar tabelas"));
             Assert.Equal(Result.Succeeded, host.Shutdown());
+
+            // Revit idles before any project is open.
+            Host started = new Host();
+            started.Start(Addin);
+            started.Idle();
         }
 
         [Fact]

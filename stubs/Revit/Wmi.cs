@@ -1,6 +1,6 @@
 // Stand-in for WMI (System.Management), whose Mono build only throws NotImplementedException. A query for network
 // adapters gives one object per network interface that is up and has an address, loopback aside, read from the
-// operating system.
+// operating system. Nothing is held open, so disposing releases nothing.
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
@@ -8,11 +8,15 @@ using System.Net.NetworkInformation;
 namespace System.Management
 {
     public class ManagementObject : Dictionary<string, object> { }
-    public class ManagementObjectCollection : List<ManagementObject> { }
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose() { }
+    }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         public ManagementObjectSearcher(string queryString) { }
+        public void Dispose() { }
 
         public ManagementObjectCollection Get()
         {
