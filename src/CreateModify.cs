@@ -26,12 +26,9 @@ using RibbonTab = Autodesk.Windows.RibbonTab;
 
 namespace Planejados
 {
-    #region External Command
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
     [Journaling(JournalingMode.NoCommandData)]
-    #endregion
-
     public class CreateModify : IExternalApplication
     {
         private UIControlledApplication _cachedUiCtrApp;
@@ -86,13 +83,13 @@ namespace Planejados
 
         private void CreateModifyPanel(UIControlledApplication application)
         {
-            application.CreateRibbonTab("Modificarr");
-            Autodesk.Revit.UI.RibbonPanel planejado = application.CreateRibbonPanel("Modificarr", "Planejados");
+            application.CreateRibbonTab(ApiTabName);
+            Autodesk.Revit.UI.RibbonPanel planejado = application.CreateRibbonPanel(ApiTabName, ApiPanelName);
             // The API panel stays hidden because it is relocated to the Modify tab once the ribbon
             // exists, in OnApplicationInitialized.
             planejado.Visible = false;
 
-            PushButtonData load = new PushButtonData(
+            PushButtonData aplicar = new PushButtonData(
                 "Aplicar",
                 "Aplicar",
                 AddInPath,
@@ -103,7 +100,7 @@ namespace Planejados
             ComboBoxData portas = new ComboBoxData("Portas");
 
             planejado.AddStackedItems(
-            load, puxadores, portas);
+            aplicar, puxadores, portas);
 
             // The selection watcher is created here and unsubscribed in OnShutdown, so both must
             // use the same instance.
@@ -236,10 +233,6 @@ namespace Planejados
             // use uiApplication before the first idle see null.
             _cachedUiCtrApp.Idling -= OnIdling;
             uiApplication = sender as UIApplication;
-            if (uiApplication != null)
-            {
-                Autodesk.Revit.DB.Document document = uiApplication.ActiveUIDocument?.Document;
-            }
         }
         ChangeSelection selecao_alterada;
         private void Selecao_alterada_SelectionChanged(object sender, EventArgs e)
@@ -267,10 +260,10 @@ namespace Planejados
                     ICollection<Category> categories = new Collection<Category>();
                     ICollection<Element> elements = new Collection<Element>();
 
-                    foreach (Element ideR in selecao_alterada.Selection)
+                    foreach (Element element in selecao_alterada.Selection)
                     {
-                        elements.Add(ideR);
-                        categories.Add(ideR.Category);
+                        elements.Add(element);
+                        categories.Add(element.Category);
                     }
 
                     SelectedElements = elements;
@@ -278,36 +271,36 @@ namespace Planejados
                     // Elements are grouped by their door type string; when a single group covers
                     // every selected element, all share one door type and the combo can be preset
                     // from it.
-                    var withValueOwnTypeComponente = elements
-                    .Where(x => x.LookupParameter("Tipo de porta").HasValue == true)
+                    var byDoorType = elements
+                    .Where(x => x.LookupParameter("Tipo de porta").HasValue)
                     .GroupBy(g => g.LookupParameter("Tipo de porta").AsValueString()).ToList();
 
                     // Lookups here assume every selected element has these parameters; a missing
                     // one yields null and throws, and the outer catch then leaves the panel
                     // hidden.
-                    var withValueOwnTypeCustomized = elements
+                    var byHandleType = elements
                     .GroupBy(x => x.LookupParameter("Tipo de puxador").AsValueString()).ToList();
 
-                    var withValueOwnTypeBased = elements
+                    var byPlaceHandle = elements
                     .GroupBy(x => x.LookupParameter("Colocar puxador").AsInteger()).ToList();
 
                     // Grouping by category name and keeping only the cabinet group means the panel
                     // shows only when that group's size equals the whole selection, e.g. 3 of 3
                     // selected cabinets shows it, 3 of 4 does not.
-                    var getCategory = categories.GroupBy(x => x.Name).Where(x => x.Key == "Componentes de gabinete").ToList();
+                    var cabinetGroups = categories.GroupBy(x => x.Name).Where(x => x.Key == "Componentes de gabinete").ToList();
 
-                if (getCategory.Count() >= 1 && getCategory.ElementAt(0).Count() == elements.Count())
+                if (cabinetGroups.Count() >= 1 && cabinetGroups.ElementAt(0).Count() == elements.Count())
                     {
                         RibbonControl ribbon = Autodesk.Windows.ComponentManager.Ribbon;
-                        RibbonButton startitemselect = null;
-                        RibbonCombo build = null;
-                        RibbonCombo build2 = null;
+                        RibbonButton button = null;
+                        RibbonCombo comboPortas = null;
+                        RibbonCombo comboPuxadores = null;
 
-                        LoadOrCreate comandofirst = new LoadOrCreate();
+                        LoadOrCreate loadOrCreate = new LoadOrCreate();
 
                     // Runs before the ribbon lookup so the combo items it loads can be matched
                     // against the selected elements' values below.
-                    comandofirst.ExecuteCommand(uiApplication, ButtonIconsFolder);
+                    loadOrCreate.ExecuteCommand(uiApplication, ButtonIconsFolder);
 
                     try
                     {
@@ -321,9 +314,9 @@ namespace Planejados
                                     {
                                         RibbonRowPanel row1 = (RibbonRowPanel)panel.Source.Items[0];
 
-                                        startitemselect = (RibbonButton)row1.Items[0];
-                                        build = (RibbonCombo)row1.Items[4];
-                                        build2 = (RibbonCombo)row1.Items[2];
+                                        button = (RibbonButton)row1.Items[0];
+                                        comboPortas = (RibbonCombo)row1.Items[4];
+                                        comboPuxadores = (RibbonCombo)row1.Items[2];
 
                                     }
                                 }
@@ -336,43 +329,43 @@ namespace Planejados
 
                         ModifyPanel.IsVisible = true;
 
-                        if (withValueOwnTypeComponente.Count > 0 && withValueOwnTypeComponente[0].Count() == categories.Count())
+                        if (byDoorType.Count > 0 && byDoorType[0].Count() == categories.Count())
                         {
                             // The value string is split on ':' so the first part is matched
                             // against the combo item's group and the last part against its text.
-                            var v = withValueOwnTypeComponente[0].Key.Split(':');
+                            var v = byDoorType[0].Key.Split(':');
 
-                            foreach (ComboBoxMemberData item in build.Items)
+                            foreach (ComboBoxMemberData item in comboPortas.Items)
                             {
                                 if (v.Last().Contains(item.Text) && v.First().Contains(item.GroupName))
                                 {
-                                    build.Current = item;
+                                    comboPortas.Current = item;
                                 }
                             }
                         }
 
-                        if (withValueOwnTypeCustomized[0].Count() == categories.Count())
+                        if (byHandleType[0].Count() == categories.Count())
                         {
-                            var v = withValueOwnTypeCustomized[0].Key.Split(':');
+                            var v = byHandleType[0].Key.Split(':');
 
-                            foreach (ComboBoxMemberData item in build2.Items)
+                            foreach (ComboBoxMemberData item in comboPuxadores.Items)
                             {
                                 if (v.Last().Contains(item.Text) && v.First().Contains(item.GroupName))
                                 {
-                                    build2.Current = item;
+                                    comboPuxadores.Current = item;
                                 }
                             }
                         }
 
                         // A "Colocar puxador" of 0 on every element means no handle is placed, so
                         // the handle combo is forced to "Nenhum" after the type-based preset.
-                        if (withValueOwnTypeBased[0].Count() == categories.Count() && withValueOwnTypeBased[0].Key == 0)
+                        if (byPlaceHandle[0].Count() == categories.Count() && byPlaceHandle[0].Key == 0)
                         {
-                            foreach (ComboBoxMemberData item in build2.Items)
+                            foreach (ComboBoxMemberData item in comboPuxadores.Items)
                             {
                                 if (item.Text == "Nenhum")
                                 {
-                                    build2.Current = item;
+                                    comboPuxadores.Current = item;
                                 }
                             }
                         }
@@ -381,7 +374,7 @@ namespace Planejados
 
                         // Aplicar starts disabled after presetting and is re-enabled by
                         // ComboBoxChanged once the user picks a different door or handle.
-                        startitemselect.IsEnabled = false;
+                        button.IsEnabled = false;
                     }
                     
                     else
@@ -414,9 +407,9 @@ namespace Planejados
                             {
                                 RibbonRowPanel row1 = (RibbonRowPanel)panel.Source.Items[0];
 
-                                RibbonButton comandoap = (RibbonButton)row1.Items[0];
+                                RibbonButton button = (RibbonButton)row1.Items[0];
 
-                                comandoap.IsEnabled = true;
+                                button.IsEnabled = true;
                             }
                         }
                     }
