@@ -46,8 +46,8 @@ namespace Planejados
         public void ExecuteCommand(UIApplication uIApplication, string ButtonIconsFolder)
         {
             RibbonControl ribbon = ComponentManager.Ribbon;
-            RibbonCombo combo = null;
-            RibbonCombo combo2 = null;
+            RibbonCombo comboPuxadores = null;
+            RibbonCombo comboPortas = null;
             try
             {
                 foreach (RibbonTab tab in ribbon.Tabs)
@@ -59,12 +59,12 @@ namespace Planejados
                             if(p.Source.Title == "Planejados")
                             {
                                 RibbonRowPanel p1 = (RibbonRowPanel)p.Source.Items[0];
-                                combo = (RibbonCombo)p1.Items[2];
+                                comboPuxadores = (RibbonCombo)p1.Items[2];
                                 // Lists are cleared before filling so repeated calls do not add
                                 // duplicate entries.
-                                combo.Items.Clear();
-                                combo2 = (RibbonCombo)p1.Items[4];
-                                combo2.Items.Clear();
+                                comboPuxadores.Items.Clear();
+                                comboPortas = (RibbonCombo)p1.Items[4];
+                                comboPortas.Items.Clear();
                                 RibbonButton button = (RibbonButton)p1.Items[0];
                                 button.IsEnabled = false;
                             }
@@ -79,7 +79,7 @@ namespace Planejados
             Autodesk.Revit.DB.Document doc = uIApplication.ActiveUIDocument.Document;
             
             // A list stays null if the panel was not found, and then it is not filled.
-            if (combo != null)
+            if (comboPuxadores != null)
             {
                 ParameterValueProvider value = new ParameterValueProvider(new ElementId(BuiltInParameter.SYMBOL_NAME_PARAM));
                 FilterStringRuleEvaluator filter = new FilterStringEquals();
@@ -100,7 +100,7 @@ namespace Planejados
                     // The "Nenhum" entry comes first so the user can remove handles; Aplicar
                     // checks for this text.
                     ComboBoxMemberData item = new ComboBoxMemberData("Nenhum", "Nenhum");
-                    combo.Items.Add(item);
+                    comboPuxadores.Items.Add(item);
                     foreach (FamilySymbol symbol in symbols)
                     {
                         Family f = symbol.Family;
@@ -111,7 +111,7 @@ namespace Planejados
                         ComboBoxMemberData data = new ComboBoxMemberData(symbol.UniqueId, n);
                         data.Image = new BitmapImage(new Uri(Path.Combine(ButtonIconsFolder, "Puxador-S.png"), UriKind.Absolute));
                         data.GroupName = f.Name;
-                        combo.Items.Add(data);
+                        comboPuxadores.Items.Add(data);
                     }
                 }
                 catch (Exception ex)
@@ -120,7 +120,7 @@ namespace Planejados
                 }
 
             }
-            if (combo2 != null)
+            if (comboPortas != null)
             {
                 ParameterValueProvider value = new ParameterValueProvider(new ElementId(BuiltInParameter.SYMBOL_NAME_PARAM));
                 FilterStringRuleEvaluator filter = new FilterStringEquals();
@@ -145,7 +145,7 @@ namespace Planejados
                         ComboBoxMemberData data = new ComboBoxMemberData(symbol.UniqueId, n);
                         data.Image = new BitmapImage(new Uri(Path.Combine(ButtonIconsFolder, "Porta-S.png"), UriKind.Absolute));
                         data.GroupName = f.Name;
-                        combo2.Items.Add(data);
+                        comboPortas.Items.Add(data);
                     }
                 }
                 catch (Exception ex)
@@ -174,8 +174,8 @@ namespace Planejados
             // user must save first or the command is cancelled.
             if (activeDocPth.Length == 0)
             {
-                DialogResult Result = System.Windows.Forms.MessageBox.Show("Necessário salvar o arquivo antes de criar tabelas", "Aviso", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
-                if (Result == DialogResult.OK)
+                DialogResult dialogResult = System.Windows.Forms.MessageBox.Show("Necessário salvar o arquivo antes de criar tabelas", "Aviso", MessageBoxButtons.OKCancel, MessageBoxIcon.Exclamation);
+                if (dialogResult == DialogResult.OK)
                 {
                     uidoc.SaveAs();
                     // The path is read again after SaveAs, because it stays empty until a save has
@@ -187,8 +187,6 @@ namespace Planejados
                     return Autodesk.Revit.UI.Result.Cancelled;
                 }
             }
-            UIApplication uiapp = commandData.Application;
-
             // The template project ships beside the add-in assembly and is opened and activated,
             // so the user's project stops being the active document until it is reopened further
             // down.
@@ -258,11 +256,11 @@ namespace Planejados
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             RibbonControl ribbon = ComponentManager.Ribbon;
-            RibbonCombo combo = null;
-            RibbonCombo combo2 = null;
+            RibbonCombo comboPortas = null;
+            RibbonCombo comboPuxadores = null;
             RibbonButton button = null;
-            ComboBoxMemberData data = null;
-            ComboBoxMemberData data2 = null;
+            ComboBoxMemberData dataPortas = null;
+            ComboBoxMemberData dataPuxadores = null;
             try
             {
                 foreach (RibbonTab tab in ribbon.Tabs)
@@ -275,10 +273,9 @@ namespace Planejados
                             {
                                 var p1 = (RibbonRowPanel)p.Source.Items[0];
                                 // The indexes match LoadOrCreate: index 4 holds door types and
-                                // index 2 holds handle types, so data is the door choice and data2
-                                // is the handle choice.
-                                combo = (RibbonCombo)p1.Items[4];
-                                combo2 = (RibbonCombo)p1.Items[2];
+                                // index 2 holds handle types.
+                                comboPortas = (RibbonCombo)p1.Items[4];
+                                comboPuxadores = (RibbonCombo)p1.Items[2];
                                 button = (RibbonButton)p1.Items[0];
                             }
                         }
@@ -293,8 +290,8 @@ namespace Planejados
 
             // The list items carry the type's UniqueId in Name and its display name in Text. A
             // null Current means that list has nothing chosen and is skipped.
-            data = combo.Current as ComboBoxMemberData;
-            data2 = combo2.Current as ComboBoxMemberData;
+            dataPortas = comboPortas.Current as ComboBoxMemberData;
+            dataPuxadores = comboPuxadores.Current as ComboBoxMemberData;
             UIApplication uiapp = commandData.Application;  
 
             using (Transaction t = new Transaction(uiapp.ActiveUIDocument.Document, "Modificar"))
@@ -303,11 +300,11 @@ namespace Planejados
                 try
                 {
                     Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
-                    if (data != null)
+                    if (dataPortas != null)
                     {
                         // Name holds a UniqueId, which GetElement resolves to the chosen door type
                         // in the active document.
-                        ElementId id = doc.GetElement(data.Name).Id;
+                        ElementId id = doc.GetElement(dataPortas.Name).Id;
 
                         // Each element in CreateModify.SelectedElements needs the parameters
                         // looked up by name, or the lookup gives null and the whole change is
@@ -317,13 +314,13 @@ namespace Planejados
                             e.LookupParameter("Tipo de porta").Set(id);
                         }
                     }
-                    if (data2 != null)
+                    if (dataPuxadores != null)
                     {
                         // "Nenhum" is the placeholder entry added first to the handle list.
                         // Choosing it switches handles off instead of setting a type.
-                        if (data2.Text != "Nenhum")
+                        if (dataPuxadores.Text != "Nenhum")
                         {
-                            ElementId id = doc.GetElement(data2.Name).Id;
+                            ElementId id = doc.GetElement(dataPuxadores.Name).Id;
 
                             foreach (Element e in CreateModify.SelectedElements)
                             {
