@@ -73,7 +73,6 @@ namespace Planejados
             // the sender of the first Idling event is kept as the full UIApplication for later
             // use.
             uiApplication = sender as UIApplication;
-            Document doc = uiApplication?.ActiveUIDocument?.Document;
         }
     }
 }
