@@ -14,7 +14,7 @@ using RibbonPanel = Autodesk.Windows.RibbonPanel;
 
 namespace Planejados.Tests
 {
-    public class JobTests : IDisposable
+    public class AddInTests : IDisposable
     {
         // Two cabinets sharing a door and a handle type, one with "Colocar puxador" 0, a wall and a schedule. The
         // family "Puxador Botão" has a type named otherwise ("puxador"), which must not be listed.
@@ -34,7 +34,7 @@ namespace Planejados.Tests
         private readonly string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".rvt");
         private readonly Host host = new Host();
 
-        public JobTests()
+        public AddInTests()
         {
             File.WriteAllText(path, Project);
             Assert.Equal(Result.Succeeded, host.Start(Addin));
